@@ -1,0 +1,10 @@
+namespace OneLineDrawingDuel.DependencyServices
+{
+    public interface IAdInterstitial
+    {
+        /// <summary>
+        /// Returns whether the ad was shown.
+        /// </summary>
+        bool Show();
+    }
+}

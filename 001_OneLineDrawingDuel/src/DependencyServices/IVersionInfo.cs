@@ -1,0 +1,11 @@
+namespace OneLineDrawingDuel.DependencyServices
+{
+    public interface IVersionInfo
+    {
+        string GetVersion();
+        /// <summary>
+        /// Build number, separate from the version text.
+        /// </summary>
+        int GetBuildNumber();
+    }
+}

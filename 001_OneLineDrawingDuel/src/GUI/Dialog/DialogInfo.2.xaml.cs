@@ -1,0 +1,10 @@
+namespace OneLineDrawingDuel.GUI.Dialog
+{
+    public interface IDialogInfoCallback
+    {
+        /// <summary>
+        /// Called after the dialog has closed.
+        /// </summary>
+        void OnClosed();
+    }
+}

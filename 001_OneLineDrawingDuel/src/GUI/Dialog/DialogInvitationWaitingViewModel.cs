@@ -1,0 +1,12 @@
+using OneLineDrawingDuel.Model;
+
+namespace OneLineDrawingDuel.GUI.Dialog
+{
+    /// <summary>
+    /// Holds no state; it only serves as the binding context.
+    /// </summary>
+    public class DialogInvitationWaitingViewModel : ViewModelBase
+    {
+        public DialogInvitationWaitingViewModel() : base() { }
+    }
+}

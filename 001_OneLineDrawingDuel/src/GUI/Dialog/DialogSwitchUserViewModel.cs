@@ -1,0 +1,14 @@
+using OneLineDrawingDuel.Model;
+
+namespace OneLineDrawingDuel.GUI.Dialog
+{
+    /// <summary>
+    /// Adds no state or behaviour; everything comes from ViewModelBase.
+    /// </summary>
+    public class DialogSwitchUserViewModel : ViewModelBase
+    {
+        public DialogSwitchUserViewModel()
+        {
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace OneLineDrawingDuel.GUI.Dialog
+{
+    public interface IDialogNewGameWaitingCallback
+    {
+        /// <summary>
+        /// Cancels waiting for a new game.
+        /// </summary>
+        void OnCancel();
+    }
+}

@@ -1,0 +1,11 @@
+namespace OneLineDrawingDuel.JSON.Websocket.Request
+{
+    public class JSONGameRestart : JSONRequest
+    {
+        public JSONGameRestart(int level = -1)
+        {
+            Request = Model.Const.WEBSOCKET_MESSAGE.gamerestart.ToString();
+        }
+    }
+
+}

@@ -1,0 +1,7 @@
+namespace OneLineDrawingDuel.JSON.Websocket.Response
+{
+    public class JSONGetUserInfo : JSONResponse
+    {
+        public UserData Param { get; set; }
+    }
+}
