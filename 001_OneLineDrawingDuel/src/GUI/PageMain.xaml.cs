@@ -32,7 +32,6 @@ using Xamarin.Forms;
 using Xamarin.Essentials;
 using System.Net.WebSockets;
 using Rg.Plugins.Popup;
-using Rg.Plugins.Popup.Extensions;
 using static OneLineDrawingDuel.Model.Const;
 
 namespace OneLineDrawingDuel.GUI
@@ -534,7 +533,7 @@ namespace OneLineDrawingDuel.GUI
 
                     // This requests up to 200 highscore entries starting at offset 0. The results
                     // fill the dialog through ResponseGetHighscore.
-                    DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new JSONGetHighscore(0, 200)), true);
+                    DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new Request.JSONGetHighscore(0, 200)), true);
 
                     // A new highscore dialog is created only if none is visible. OnClose clears
                     // the reference, so the next request starts fresh.
@@ -667,7 +666,7 @@ namespace OneLineDrawingDuel.GUI
             // Drawing progress is sent to the opponent only in duels. In practice it updates only
             // the local icon.
             if (_viewModel.GameState == GAMESTATE.GAME)
-                DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new JSONGameProgress(percent)), true);
+                DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new Request.JSONGameProgress(percent)), true);
         }
 
         Game.GAMETYPE ICanvasGameCallback.GameType => _viewModel.GameState == GAMESTATE.GAME_PRACTICE 
@@ -946,7 +945,7 @@ namespace OneLineDrawingDuel.GUI
                 // The state from before the invitation is restored first, so the practice timer
                 // paused by the invitation resumes below.
                 _viewModel.SetGameState(_dialogInvitationAsk.LastState);
-                DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new JSONGameInviteReply(JSONGameInviteReply.REPLY.cancel, _dialogInvitationAsk.Opponent.Id)), true);
+                DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new Request.JSONGameInviteReply(Request.JSONGameInviteReply.REPLY.cancel, _dialogInvitationAsk.Opponent.Id)), true);
                 _dialogInvitationAsk.Busy = false;
                 await PopupHelper.HidePopup(_dialogInvitationAsk);
 
@@ -973,7 +972,7 @@ namespace OneLineDrawingDuel.GUI
 
                 _cannotHandleWebsocketMessage = true;
                 _viewModel.SetGameState(GAMESTATE.GAME_WAITING_INVITED_ACCEPTED);
-                DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new JSONGameInviteReply(JSONGameInviteReply.REPLY.accept, _dialogInvitationAsk.Opponent.Id)), true);
+                DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new Request.JSONGameInviteReply(Request.JSONGameInviteReply.REPLY.accept, _dialogInvitationAsk.Opponent.Id)), true);
                 // The dialog stays open and busy until the server's game-start response closes it.
                 _dialogInvitationAsk.Busy = true;
             }
@@ -1099,7 +1098,7 @@ namespace OneLineDrawingDuel.GUI
                 _viewModel.CurrentLevelPack = pack;
                 _viewModel.CurrentLevel = level;
                 _viewModel.CurrentLevelRecordMSec = DataBag.Instance.PracticeProgress.Get(pack.Index, level);
-                _viewModel.Drawing = Drawing.FromJSONDrawing(pack.levels[level]);
+                _viewModel.Drawing = Model.Drawing.FromJSONDrawing(pack.levels[level]);
                 _canvasGame.Drawing = _viewModel.Drawing;
                 _canvasGame.IsDrawingInProgress = false;
                 _canvasUserIcon.Icon = DataBag.Instance.User?.Data?.Icon ?? 1;
@@ -1394,7 +1393,7 @@ namespace OneLineDrawingDuel.GUI
                     {
                         if (_viewModel.GameState == GAMESTATE.MAIN_MENU || _viewModel.GameState == GAMESTATE.MAIN_MENU_USERS_LIST || _viewModel.GameState == GAMESTATE.MAIN_MENU_PROFILE_EDIT)
                         {
-                            DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new JSONGetConnectedUsers()), true);
+                            DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new Request.JSONGetConnectedUsers()), true);
                         }
                     }
                 }
@@ -1701,7 +1700,7 @@ namespace OneLineDrawingDuel.GUI
                     await PopupHelper.CloseAllPopup();
                     GameOverReason = "";
                     _viewModel.Opponent = param.Opponent;
-                    _viewModel.Drawing = Drawing.FromJSON(param.Drawing);
+                    _viewModel.Drawing = Model.Drawing.FromJSON(param.Drawing);
                     _canvasGame.Drawing = _viewModel.Drawing;
                     _canvasGame.IsDrawingInProgress = false;
                     _canvasOpponentIcon.Icon = param.Opponent.Icon;
@@ -1769,7 +1768,7 @@ namespace OneLineDrawingDuel.GUI
                     // The previous state is stored on the dialog so that declining can restore it,
                     // for example to resume a paused practice game.
                     var lastState = _viewModel.GameState;
-                    _viewModel.SetGameState(lastState == GAMESTATE.GAME_PRACTICE ? GAMESTATE.GAME_WAITING_INVITATION_DURING_PRACTICE : GAMESTATE.GAME_WAITING_INVITATION_ASK);
+                    _viewModel.SetGameState(lastState == GAMESTATE.GAME_PRACTICE ? GAMESTATE.GAME_WAITING_INVITED_ASK_GAME_GAMEPLAY : GAMESTATE.GAME_WAITING_INVITED_ASK_GAME);
                     if (_dialogInvitationAsk == null)
                         _dialogInvitationAsk = new DialogInvitationAsk(this);
                     _dialogInvitationAsk.Busy = false;
@@ -1781,7 +1780,7 @@ namespace OneLineDrawingDuel.GUI
                 }
                 else
                 {
-                    DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new JSONGameInviteReply(JSONGameInviteReply.REPLY.cannotaccept, opponent.Id)), true);
+                    DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new Request.JSONGameInviteReply(Request.JSONGameInviteReply.REPLY.cannotaccept, opponent.Id)), true);
                 }
             }
             catch (Exception) { }

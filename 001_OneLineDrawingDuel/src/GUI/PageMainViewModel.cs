@@ -2,8 +2,9 @@ namespace OneLineDrawingDuel.GUI
 {
     using OneLineDrawingDuel.JSON;
     using OneLineDrawingDuel.Model;
-    using OneLineDrawingDuel.Model.Const;
+    using static OneLineDrawingDuel.Model.Const;
     using OneLineDrawingDuel.Util;
+    using OneLineDrawingDuel.ViewModel;
     using System;
     using System.Collections.Generic;
     using System.Diagnostics;
@@ -94,7 +95,7 @@ namespace OneLineDrawingDuel.GUI
             set;
         }
 
-        public Drawing Drawing
+        public Model.Drawing Drawing
         {
             get;
             set;

@@ -24,6 +24,8 @@ namespace OneLineDrawingDuel.Model {
 		public static Color YELLOW { get { return Color.FromHex("E8AF10"); } }
 		public static Color GAME_MENU_BACKGROUND { get { return Color.FromHex("E1E8EA"); } }
 		public static Color GREEN_DARK { get { return Color.DarkGreen; } }
+		public static Color TEXT_RED_LIGHT { get { return Color.FromHex("F2A3A5"); } }
+		public static Color TEXT_GREY { get { return Color.FromHex("9E9E9E"); } }
 		/// <summary>
 		/// Must equal the number of numbered cases in LoadColors; a larger value would reach the
 		/// black-on-white default.

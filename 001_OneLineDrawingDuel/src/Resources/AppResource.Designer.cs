@@ -153,6 +153,15 @@ namespace OneLineDrawingDuel.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to No list available.
+        /// </summary>
+        public static string IDS_HIGHSCORE_NO_LIST_AVAILABLE {
+            get {
+                return ResourceManager.GetString("IDS_HIGHSCORE_NO_LIST_AVAILABLE", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Your opponent has canceled the match.
         /// </summary>
         public static string IDS_INVITATION_REPLY_CANCEL {

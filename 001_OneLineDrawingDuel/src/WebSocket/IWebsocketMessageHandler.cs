@@ -3,7 +3,7 @@ using OneLineDrawingDuel.JSON.Websocket.Response;
 using OneLineDrawingDuel.JSON;
 using System.Collections.Generic;
 using System.Threading.Tasks;
-using OneLineDrawingDuel.JSON.Websocket.Response.JSONGameStart;
+using static OneLineDrawingDuel.JSON.Websocket.Response.JSONGameStart;
 
 namespace OneLineDrawingDuel.WebSocket
 {

@@ -1,7 +1,7 @@
 using OneLineDrawingDuel.JSON;
 using OneLineDrawingDuel.Model;
+using OneLineDrawingDuel.ViewModel;
 using OneLineDrawingDuel.Util;
-using Rg.Plugins.Popup.Extensions;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Linq;

@@ -126,7 +126,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
         /// Draws a row's avatar with its country flag on top, both loaded as SVG from embedded
         /// resources.
         /// </summary>
-        void SKCanvasViewIcon_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
+        internal static void SKCanvasViewIcon_PaintSurface(object sender, SKPaintSurfaceEventArgs e)
         {
             try
             {
@@ -150,7 +150,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
                 }
 
                 SKSvg svg = new SKSvg();
-                using (var stream = GetType().Assembly.GetManifestResourceStream(string.Format("OneLineDrawingDuel.Resources.avatar.{0}.svg", iconNr)))
+                using (var stream = typeof(DialogHighscore).Assembly.GetManifestResourceStream(string.Format("OneLineDrawingDuel.Resources.avatar.{0}.svg", iconNr)))
                 {
                     svg.Load(stream);
                 }
@@ -174,7 +174,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
                 }
 
                 svg = new SKSvg();
-                using (var stream = GetType().Assembly.GetManifestResourceStream(string.Format("OneLineDrawingDuel.Resources.flag.{0}.svg", flagNr)))
+                using (var stream = typeof(DialogHighscore).Assembly.GetManifestResourceStream(string.Format("OneLineDrawingDuel.Resources.flag.{0}.svg", flagNr)))
                 {
                     svg.Load(stream);
                 }

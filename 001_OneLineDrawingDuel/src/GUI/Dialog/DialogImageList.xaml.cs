@@ -7,6 +7,7 @@ using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using OneLineDrawingDuel.Model;
 using OneLineDrawingDuel.Util;
+using OneLineDrawingDuel.ViewModel;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

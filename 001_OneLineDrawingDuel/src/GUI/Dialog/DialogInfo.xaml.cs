@@ -4,6 +4,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using OneLineDrawingDuel.Model;
 using OneLineDrawingDuel.Util;
+using OneLineDrawingDuel.ViewModel;
 
 namespace OneLineDrawingDuel.GUI.Dialog
 {

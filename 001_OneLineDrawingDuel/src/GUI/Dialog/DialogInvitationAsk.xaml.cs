@@ -1,3 +1,4 @@
+using OneLineDrawingDuel.Resources;
 using Rg.Plugins.Popup.Pages;
 using SkiaSharp;
 using SkiaSharp.Extended.Svg;
@@ -28,7 +29,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
             {
                 _opponent = value;
                 // A null opponent formats the question with an empty name instead of throwing.
-                _labelQuestion.Text = string.Format(Resources.AppResource.IDS_OPPONENT_INVITATION, _opponent?.Name);
+                _labelQuestion.Text = string.Format(AppResource.IDS_OPPONENT_INVITATION, _opponent?.Name);
             }
             get
             {
@@ -188,9 +189,9 @@ namespace OneLineDrawingDuel.GUI.Dialog
                             // The rank line sits one and a half base text heights above the name's
                             // baseline, and the score line sits above the rank line.
                             float yPos = e.Info.Rect.Height * 0.85f - posSize * 1.5f;
-                            canvas.DrawText(string.Format("{0}: {1}", Resources.AppResource.IDS_POSITION, Opponent.Position), e.Info.Rect.MidX, yPos, paint);
+                            canvas.DrawText(string.Format("{0}: {1}", AppResource.IDS_POSITION, Opponent.Position), e.Info.Rect.MidX, yPos, paint);
                             paint.MeasureText(Opponent.Name, ref textBounds);
-                            canvas.DrawText(string.Format("{0}: {1}", Resources.AppResource.IDS_SCORE, Opponent.Score), e.Info.Rect.MidX, yPos - textBounds.Height * 1.5f, paint);
+                            canvas.DrawText(string.Format("{0}: {1}", AppResource.IDS_SCORE, Opponent.Score), e.Info.Rect.MidX, yPos - textBounds.Height * 1.5f, paint);
                         }
                     }
                 }
@@ -228,7 +229,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
 
                 // The button is inset by a tenth of the width on each side, leaving a gap between
                 // the two buttons.
-                CanvasHelper.DrawButton(canvas, new SKRect(e.Info.Rect.Left + e.Info.Width / 10f, e.Info.Rect.Top, e.Info.Rect.Right - e.Info.Width / 10f, e.Info.Rect.Bottom), Resources.AppResource.IDS_CANCEL);
+                CanvasHelper.DrawButton(canvas, new SKRect(e.Info.Rect.Left + e.Info.Width / 10f, e.Info.Rect.Top, e.Info.Rect.Right - e.Info.Width / 10f, e.Info.Rect.Bottom), AppResource.IDS_CANCEL);
             }
             catch (Exception)
             {
@@ -275,7 +276,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
 
                 canvas.Clear();
 
-                CanvasHelper.DrawButton(canvas, new SKRect(e.Info.Rect.Left + e.Info.Width / 10f, e.Info.Rect.Top, e.Info.Rect.Right - e.Info.Width / 10f, e.Info.Rect.Bottom), Resources.AppResource.IDS_ACCEPT);
+                CanvasHelper.DrawButton(canvas, new SKRect(e.Info.Rect.Left + e.Info.Width / 10f, e.Info.Rect.Top, e.Info.Rect.Right - e.Info.Width / 10f, e.Info.Rect.Bottom), AppResource.IDS_ACCEPT);
             }
             catch (Exception)
             {

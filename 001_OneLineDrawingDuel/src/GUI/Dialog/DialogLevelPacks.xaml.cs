@@ -1,5 +1,4 @@
 using OneLineDrawingDuel.Util;
-using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
 using System;
 using Xamarin.Essentials;

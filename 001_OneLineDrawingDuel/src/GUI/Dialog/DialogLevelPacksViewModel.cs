@@ -5,6 +5,7 @@ using System.Linq;
 using OneLineDrawingDuel.Model;
 using OneLineDrawingDuel.JSON;
 using OneLineDrawingDuel.Resources;
+using OneLineDrawingDuel.ViewModel;
 using Xamarin.Forms;
 
 namespace OneLineDrawingDuel.GUI.Dialog {

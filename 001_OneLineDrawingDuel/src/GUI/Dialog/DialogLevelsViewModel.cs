@@ -1,6 +1,7 @@
 using OneLineDrawingDuel.JSON;
 using OneLineDrawingDuel.Model;
 using OneLineDrawingDuel.Resources;
+using OneLineDrawingDuel.ViewModel;
 using System.Collections.ObjectModel;
 
 namespace OneLineDrawingDuel.GUI.Dialog

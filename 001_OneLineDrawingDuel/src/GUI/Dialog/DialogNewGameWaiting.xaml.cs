@@ -77,7 +77,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
         }
     }
 
-    public class DialogNewGameWaitingViewModel : OneLineDrawingDuel.Model.ViewModelBase
+    public class DialogNewGameWaitingViewModel : OneLineDrawingDuel.ViewModel.ViewModelBase
     {
         public DialogNewGameWaitingViewModel()
         {

@@ -1,5 +1,6 @@
 using System;
 using OneLineDrawingDuel.Model;
+using OneLineDrawingDuel.ViewModel;
 
 namespace OneLineDrawingDuel.GUI.Dialog
 {

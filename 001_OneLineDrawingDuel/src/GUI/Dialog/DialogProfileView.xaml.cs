@@ -2,6 +2,7 @@ using OneLineDrawingDuel.JSON;
 using OneLineDrawingDuel.Model;
 using OneLineDrawingDuel.Resources;
 using OneLineDrawingDuel.Util;
+using OneLineDrawingDuel.ViewModel;
 using Rg.Plugins.Popup.Pages;
 using SkiaSharp;
 using SkiaSharp.Extended.Svg;

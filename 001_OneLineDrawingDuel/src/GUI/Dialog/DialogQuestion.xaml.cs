@@ -1,5 +1,4 @@
 using Rg.Plugins.Popup.Services;
-using Plugin.SimpleAudioPlayer.Abstractions;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -9,9 +8,6 @@ using SkiaSharp;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Animations;
 using Color = Xamarin.Forms.Color;
-using OneLineDrawingDuel.Singleton;
-using OneLineDrawingDuel.Scene.Game;
-using OneLineDrawingDuel.Scene;
 using OneLineDrawingDuel.Resources;
 
 namespace OneLineDrawingDuel.GUI.Dialog

@@ -1,5 +1,5 @@
 using OneLineDrawingDuel.Model;
-using OneLineDrawingDuel.Singleton;
+using OneLineDrawingDuel.ViewModel;
 
 namespace OneLineDrawingDuel.GUI.Dialog
 {

@@ -1,6 +1,7 @@
 using System;
 using OneLineDrawingDuel.DependencyServices;
 using OneLineDrawingDuel.Model;
+using OneLineDrawingDuel.ViewModel;
 using Xamarin.Forms;
 
 namespace OneLineDrawingDuel.GUI.Dialog

@@ -1,95 +1,111 @@
-using OneLineDrawingDuel.DependencyServices;
 using OneLineDrawingDuel.Model;
 using OneLineDrawingDuel.Resources;
+using OneLineDrawingDuel.ViewModel;
 using Xamarin.Forms;
 
 namespace OneLineDrawingDuel.GUI.Dialog
 {
+    /// <summary>
+    /// Properties read and write the shared saved settings directly, so no local copy can go stale.
+    /// </summary>
     public class DialogSettingsViewModel : ViewModelBase
     {
-        public DialogSettingsViewModel(IDialogSettingsCallback callback)
-        {
-        }
+        private IDialogSettingsCallback _callback;
 
-        /// <summary>
-        /// Music, Sound and Vibration store the inverse of the switch, so a stored false shows as
-        /// on.
-        /// </summary>
         public bool Music
         {
             get
             {
-                return !Preferences.MusicValue;
+                return DataBag.Instance.Settings.Data.Music;
             }
             set
             {
-                Preferences.MusicValue = !value;
+                DataBag.Instance.Settings.Data.Music = value;
+                // The host is notified after the value is stored, so it reads the new setting; a
+                // null callback throws here.
+                _callback.OnChanged(CHANGETYPE.MUSIC);
             }
         }
+
         public bool Sound
         {
             get
             {
-                return !Preferences.SoundValue;
+                return DataBag.Instance.Settings.Data.Sound;
             }
             set
             {
-                Preferences.SoundValue = !value;
+                DataBag.Instance.Settings.Data.Sound = value;
+                _callback.OnChanged(CHANGETYPE.SOUND);
             }
         }
-        public bool NotIOS
-        {
-            get
-            {
-                // Vibration controls bind IsVisible to this, hiding them on iOS only.
-                return Device.RuntimePlatform != "iOS";
-            }
-        }
+
         public bool Vibration
         {
             get
             {
-                return !Preferences.VibrationValue;
+                return DataBag.Instance.Settings.Data.Vibration;
             }
             set
             {
-                Preferences.VibrationValue = !value;
+                DataBag.Instance.Settings.Data.Vibration = value;
+                _callback.OnChanged(CHANGETYPE.VIBRATE);
             }
         }
+
         public bool MuteInvitationsDuringPractice
         {
             get
             {
-                return Preferences.MuteInvitationsDuringPracticeValue;
+                return DataBag.Instance.Settings.Data.MuteInvitationsDuringPractice;
             }
             set
             {
-                Preferences.MuteInvitationsDuringPracticeValue = value;
+                DataBag.Instance.Settings.Data.MuteInvitationsDuringPractice = value;
+                // The info text is computed from the stored flag, so bindings must be told to
+                // re-read it whenever the flag changes; without this the text stays on its old
+                // state.
+                OnPropertyChanged("MuteInvitationsDuringPracticeInfo");
+                _callback.OnChanged(CHANGETYPE.MUTE_INVITATIONS_DURING_PACTICE);
             }
         }
-        /// <summary>
-        /// Not raised on change by these setters, so the text may lag the switch until the binding
-        /// is refreshed.
-        /// </summary>
+
+        public string MoreMenuCaption
+        {
+            get
+            {
+                // The caption is rebuilt on each read, so it follows the current resource culture.
+                return AppResource.IDS_MORE + "...";
+            }
+        }
+
+        public bool NotIOS
+        {
+            get
+            {
+                // True on every platform except iOS, including unknown runtime platforms.
+                return Device.RuntimePlatform != Device.iOS;
+            }
+        }
+
         public string MuteInvitationsDuringPracticeInfo
         {
             get
             {
-                if (this.MuteInvitationsDuringPractice)
+                if (!DataBag.Instance.Settings.Data.MuteInvitationsDuringPractice)
                 {
-                    return AppResource.IDS_MUTE_INVITATIONS_DURING_PRACTICE_ON;
+                    return AppResource.IDS_NO_INVITATION_DURING_PRACTICE_INFO_OFF;
                 }
-                return AppResource.IDS_MUTE_INVITATIONS_DURING_PRACTICE_OFF;
+                else
+                {
+                    return AppResource.IDS_NO_INVITATION_DURING_PRACTICE_INFO_ON;
+                }
             }
         }
 
-         public string MoreMenuCaption
-		{
-			get
-			{
-                // The caption is the localized IDS_MORE prefixed with a fixed marker.
-                return string.Format("～ {0}", AppResource.IDS_MORE);
-			}
-		}
+        public DialogSettingsViewModel(IDialogSettingsCallback callback)
+        {
+            _callback = callback;
+        }
     }
 }

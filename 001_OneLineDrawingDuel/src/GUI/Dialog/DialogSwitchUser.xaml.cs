@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using OneLineDrawingDuel.Model;
 using OneLineDrawingDuel.Util;
-using Rg.Plugins.Popup.Extensions;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using System;

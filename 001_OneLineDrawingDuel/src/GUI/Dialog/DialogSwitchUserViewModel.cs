@@ -1,4 +1,5 @@
 using OneLineDrawingDuel.Model;
+using OneLineDrawingDuel.ViewModel;
 
 namespace OneLineDrawingDuel.GUI.Dialog
 {

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using OneLineDrawingDuel.JSON;
 using OneLineDrawingDuel.Model;
+using OneLineDrawingDuel.ViewModel;
 using Xamarin.Forms;
 
 namespace OneLineDrawingDuel.GUI.Dialog
