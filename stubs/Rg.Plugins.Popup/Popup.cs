@@ -101,6 +101,9 @@ namespace Rg.Plugins.Popup.Pages
 
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
 
+        /// <summary>By default the back button closes the popup.</summary>
+        protected override bool OnBackButtonPressed() => false;
+
         /// <summary>A tap on the screen outside the popup's content.</summary>
         public void SendBackgroundClick()
         {

@@ -49,6 +49,9 @@ namespace SkiaSharp.Views.Forms
                 return;
             using (var surface = SKSurface.Create(info))
             {
+                // The view keeps its pixels between paints, as the Android view's bitmap does.
+                if (Snapshot != null && Snapshot.Width == info.Width && Snapshot.Height == info.Height)
+                    surface.Canvas.DrawImage(Snapshot, 0, 0);
                 CanvasSize = new SKSize(info.Width, info.Height);
                 PaintSurface?.Invoke(this, new SKPaintSurfaceEventArgs(surface, info));
                 surface.Canvas.Flush();

@@ -2,9 +2,9 @@ using System;
 using Android.App;
 using Android.Content.PM;
 using Android.Util;
-using Android.Views;
 using OneLineDrawingDuel.DependencyServices;
 using Xamarin.Forms.Internals;
+using Log = Android.Util.Log;
 
 [assembly: Xamarin.Forms.Dependency(typeof(OneLineDrawingDuel.Droid.DependencyServices.VersionInfo))]
 namespace OneLineDrawingDuel.Droid.DependencyServices
