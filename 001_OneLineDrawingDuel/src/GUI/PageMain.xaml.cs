@@ -1461,6 +1461,8 @@ namespace OneLineDrawingDuel.GUI
                         // processed.
                         await Task.Delay(250);
                         GetConnectedUsers();
+                        Device.StartTimer(TimeSpan.FromSeconds(2), GetConnectedUsersTimer);
+                        Device.StartTimer(TimeSpan.FromSeconds(2), GetConnectedUsersCount);
                     }
                     else
                         _connectOnlineTry = 0;

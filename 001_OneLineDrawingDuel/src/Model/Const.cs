@@ -9,11 +9,25 @@ namespace OneLineDrawingDuel.Model {
 		public static int FLAG_COUNT { get { return 264; } }
 
 		public static class URL {
-			public static string VELREVIO_WS_SERVER => "wss://app.example/oneline/HTTPHandler.ashx";
-			public static string INFO_SERVER => "https://onedrive.live.com/download?cid=YOUR_CID&resid=YOUR_RESID&authkey=YOUR_AUTHKEY";
-			public static string MINVER_SERVER => "https://app.example/oneline/minver.json";
+			public static string VELREVIO_WS_SERVER => Server("wss://app.example/oneline/HTTPHandler.ashx");
+			public static string INFO_SERVER => Server("https://onedrive.live.com/download?cid=YOUR_CID&resid=YOUR_RESID&authkey=YOUR_AUTHKEY");
+			public static string MINVER_SERVER => Server("https://app.example/oneline/minver.json");
 			public static string SHARE_SITE => "https://app.example/oneline/share";
 			public static string PRIVACY_SITE => "https://app.example/oneline/privacypolicy.html";
+
+			/// <summary>
+			/// When the environment variable ONELINEDUEL_SERVER is set (e.g. http://127.0.0.1:5080), its
+			/// scheme and host replace those of a server URL, keeping the path and query; ws/wss stand for
+			/// http/https. Unset, the URL stays as it is.
+			/// </summary>
+			static string Server(string url) {
+				var server = System.Environment.GetEnvironmentVariable("ONELINEDUEL_SERVER");
+				if (string.IsNullOrEmpty(server))
+					return url;
+				var host = new System.Uri(server);
+				var scheme = url.StartsWith("ws") ? host.Scheme.Replace("http", "ws") : host.Scheme;
+				return new System.UriBuilder(url) { Scheme = scheme, Host = host.Host, Port = host.Port }.Uri.AbsoluteUri;
+			}
 		}
 
 		public static class FONT_ICON {
