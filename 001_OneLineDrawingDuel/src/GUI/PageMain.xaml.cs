@@ -2045,10 +2045,10 @@ namespace OneLineDrawingDuel.GUI
         internal bool IsShowAdNecessary()
         {
             bool result = false;
-            // The first check does not show an ad. It moves the timestamp back 2.1 minutes, so an
-            // ad becomes due about 2 minutes after this call, given the 2-minute minimum interval.
+            // The first check does not show an ad. It starts the clock, so an ad becomes due 2
+            // minutes after this call, given the 2-minute minimum interval.
             if (_lastTimeAdDisplayed == DateTime.MinValue)
-                _lastTimeAdDisplayed = DateTime.Now.AddMinutes(-2.1);
+                _lastTimeAdDisplayed = DateTime.Now;
             else if ((DateTime.Now - _lastTimeAdDisplayed).TotalMinutes >= 2)
                 result = true;
             return result;
