@@ -102,7 +102,11 @@ namespace OneLineDrawingDuel.Tests
         /// <summary>A tap at a point of the element, given as fractions of its size.</summary>
         protected void Tap(VisualElement element, double x = 0.5, double y = 0.5)
         {
-            var bounds = OnMain(() => Phone.AbsoluteBounds(element));
+            var bounds = OnMain(() =>
+            {
+                Screen.Layout();
+                return Phone.AbsoluteBounds(element);
+            });
             Phone.Tap(bounds.X + bounds.Width * x, bounds.Y + bounds.Height * y);
         }
 
