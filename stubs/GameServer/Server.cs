@@ -37,7 +37,7 @@ namespace GameServer
                 if (!context.WebSockets.IsWebSocketRequest)
                     context.Response.StatusCode = StatusCodes.Status400BadRequest;
                 else
-                    await game.Serve(await context.WebSockets.AcceptWebSocketAsync());
+                    await game.Serve(await context.WebSockets.AcceptWebSocketAsync(), app.Lifetime.ApplicationStopping);
             });
             app.MapGet("/oneline/minver.json", () => Results.Text(Document("minver.json"), "application/json"));
             app.MapGet("/download", () => Results.Text(Document("info.json"), "application/json"));
@@ -91,7 +91,7 @@ namespace GameServer
             edges = Enumerable.Range(0, edges.Length / 2).Select(i => new { a = edges[2 * i], b = edges[2 * i + 1] })
         });
 
-        public async Task Serve(WebSocket socket)
+        public async Task Serve(WebSocket socket, CancellationToken stopping)
         {
             var player = new Player(socket);
             lock (_lock)
@@ -102,7 +102,7 @@ namespace GameServer
             {
                 while (socket.State == WebSocketState.Open)
                 {
-                    var result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                    var result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), stopping);
                     if (result.MessageType == WebSocketMessageType.Close)
                         break;
                     message.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
@@ -114,7 +114,7 @@ namespace GameServer
                 }
                 await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
             }
-            catch (WebSocketException)
+            catch (Exception ex) when (ex is WebSocketException || ex is OperationCanceledException)
             {
             }
             List<(Player, string)> outbox;

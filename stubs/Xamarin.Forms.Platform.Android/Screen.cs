@@ -32,12 +32,13 @@ namespace Xamarin.Forms.Platform.Android
             if (_application == null)
                 Main.Post(Frame);
             _application = application;
+            Layout();
         }
 
         static void Frame()
         {
-            Layout();
             Main.PostDelayed(Frame, 50);
+            Layout();
         }
 
         /// <summary>Lays the pages out on the screen and realises the visible list items; main thread only.</summary>
