@@ -116,6 +116,24 @@ namespace OneLineDrawingDuel.Tests
             Tap(Page.FindByName<VisualElement>("_SKCanvasViewMenu"), x, y);
         }
 
+        internal GUI.Game.ICanvasGameCallback Game => Page;
+
+        /// <summary>Practice: the pack from the level packs, then the level, through the countdown.</summary>
+        protected void OpenLevel(int pack, int level)
+        {
+            if (!Shown<GUI.Dialog.DialogLevelPacks>())
+                TapMenu(0.5, 0.6);
+            var packs = Popup<GUI.Dialog.DialogLevelPacks>();
+            Tap(Find<Grid>(packs, grid => grid.BindingContext is GUI.Dialog.DialogLevelPacksListItem item && item.Pack.Index == pack));
+            StartLevel(level);
+        }
+
+        protected void StartLevel(int level)
+        {
+            Tap(Find<Grid>(Popup<GUI.Dialog.DialogLevels>(), grid => grid.BindingContext is GUI.Dialog.DialogLevelsListItem item && item.Index == level));
+            WaitFor(() => State == GAMESTATE.GAME_PRACTICE && Game.IsPlaying);
+        }
+
         /// <summary>Draws through the drawing's points, given by their index.</summary>
         protected void Draw(params int[] points)
         {

@@ -20,14 +20,6 @@ namespace OneLineDrawingDuel.Tests
             _bob = Connect("Bob");
         }
 
-        ICanvasGameCallback Game => Page;
-
-        DialogUsers OpenUsers()
-        {
-            TapMenu(0.5, 0.3);
-            return Popup<DialogUsers>();
-        }
-
         void StartRandomDuel()
         {
             Tap(Text(OpenUsers(), AppResource.IDS_NEW_GAME));

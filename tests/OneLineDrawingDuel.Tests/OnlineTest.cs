@@ -66,6 +66,13 @@ namespace OneLineDrawingDuel.Tests
             Server = StartServer(Url);
         }
 
+        /// <summary>Duel on the menu: the players online.</summary>
+        protected GUI.Dialog.DialogUsers OpenUsers()
+        {
+            TapMenu(0.5, 0.3);
+            return Popup<GUI.Dialog.DialogUsers>();
+        }
+
         /// <summary>Another player, played by the test through the protocol.</summary>
         protected Opponent Connect(string name)
         {

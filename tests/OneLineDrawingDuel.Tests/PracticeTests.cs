@@ -13,23 +13,6 @@ namespace OneLineDrawingDuel.Tests
 {
     public class PracticeTests : AppTest
     {
-        ICanvasGameCallback Game => Page;
-
-        void OpenLevel(int pack, int level)
-        {
-            if (!Shown<DialogLevelPacks>())
-                TapMenu(0.5, 0.6);
-            var packs = Popup<DialogLevelPacks>();
-            Tap(Find<Grid>(packs, grid => grid.BindingContext is DialogLevelPacksListItem item && item.Pack.Index == pack));
-            StartLevel(level);
-        }
-
-        void StartLevel(int level)
-        {
-            Tap(Find<Grid>(Popup<DialogLevels>(), grid => grid.BindingContext is DialogLevelsListItem item && item.Index == level));
-            WaitFor(() => State == GAMESTATE.GAME_PRACTICE && Game.IsPlaying);
-        }
-
         void Win()
         {
             Draw(Solution());

@@ -77,6 +77,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
                 await Task.Delay(50);
                 
                 _collectionView.ScrollTo(_viewModel.User, position: ScrollToPosition.Center, animate: false);
+                // The list starts transparent (XAML) and fades in once it holds the players.
+                await _collectionView.FadeTo(1);
             }
             catch (Exception) { }
         }
