@@ -88,7 +88,6 @@ namespace Android.App
 
         bool _resumed;
 
-        public bool IsFinishing { get; private set; }
         public bool IsDestroyed { get; private set; }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
@@ -101,11 +100,7 @@ namespace Android.App
 
         public virtual void OnBackPressed() => Finish();
 
-        public void Finish()
-        {
-            IsFinishing = true;
-            Main.Post(Destroy);
-        }
+        public void Finish() => Main.Post(Destroy);
 
         /// <summary>
         /// Installs the app of the given assembly with its data folder and starts its launcher activity

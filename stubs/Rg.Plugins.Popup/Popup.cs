@@ -92,14 +92,13 @@ namespace Rg.Plugins.Popup.Pages
     {
         public IPopupAnimation Animation { get; set; } = new ScaleAnimation();
 
-        public bool CloseWhenBackgroundIsClicked { get; set; } = true;
-
         protected virtual void OnAppearingAnimationBegin() { }
         protected virtual void OnAppearingAnimationEnd() { }
         protected virtual void OnDisappearingAnimationBegin() { }
         protected virtual void OnDisappearingAnimationEnd() { }
 
-        protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
+        /// <summary>By default a tap outside the content closes the popup.</summary>
+        protected virtual bool OnBackgroundClicked() => true;
 
         /// <summary>By default the back button closes the popup.</summary>
         protected override bool OnBackButtonPressed() => false;

@@ -9,21 +9,19 @@ namespace Xamarin.Essentials
 {
     public struct DisplayInfo
     {
-        public DisplayInfo(double width, double height, double density)
+        public DisplayInfo(double width, double height)
         {
             Width = width;
             Height = height;
-            Density = density;
         }
 
         public double Width { get; }
         public double Height { get; }
-        public double Density { get; }
     }
 
     public static class DeviceDisplay
     {
-        public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(1080, 1920, 1);
+        public static DisplayInfo MainDisplayInfo { get; } = new DisplayInfo(1080, 1920);
     }
 
     public static class Vibration

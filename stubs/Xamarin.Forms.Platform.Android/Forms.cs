@@ -19,8 +19,6 @@ namespace Xamarin.Forms
 {
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-
         public static void Init(global::Android.Content.Context activity, Bundle bundle)
         {
             Device.PlatformServices = new AndroidPlatformServices(activity);
@@ -28,7 +26,6 @@ namespace Xamarin.Forms
             Device.Info = new PhoneDeviceInfo();
             DependencyService.Register<ISystemResourcesProvider, SystemResourcesProvider>();
             DependencyService.Register<IDeserializer, PropertiesDeserializer>();
-            IsInitialized = true;
         }
     }
 }
