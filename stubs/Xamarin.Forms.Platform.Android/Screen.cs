@@ -49,8 +49,6 @@ namespace Xamarin.Forms.Platform.Android
                 EnablePlatform(page);
                 if (page.Bounds != Bounds)
                     page.Layout(Bounds);
-                else
-                    page.ForceLayout();
                 foreach (var itemsView in Descendants(page).OfType<ItemsView>())
                     ItemsViewRenderer.For(itemsView).Update();
             }
