@@ -102,6 +102,7 @@ namespace OneLineDrawingDuel.Tests
         /// <summary>A tap at a point of the element, given as fractions of its size.</summary>
         protected void Tap(VisualElement element, double x = 0.5, double y = 0.5)
         {
+            WaitFor(() => element.Width > 0 && element.Height > 0);
             var bounds = OnMain(() =>
             {
                 Screen.Layout();
