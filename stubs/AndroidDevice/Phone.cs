@@ -94,7 +94,7 @@ namespace AndroidDevice
             });
             if (target is SKCanvasView canvas && canvas.EnableTouchEvents)
             {
-                Drag(new Point(x, y), new Point(x, y));
+                Touch(canvas, point, point);
                 return;
             }
             OnMain(() => Activate(target));
@@ -143,8 +143,13 @@ namespace AndroidDevice
                 Screen.Layout();
                 return HitTest(TopPage, points[0]) as SKCanvasView;
             });
-            if (canvas == null || !canvas.EnableTouchEvents)
-                return;
+            if (canvas != null && canvas.EnableTouchEvents)
+                Touch(canvas, points);
+        }
+
+        /// <summary>The finger's press, moves and release on the canvas, at its own coordinates.</summary>
+        void Touch(SKCanvasView canvas, params Point[] points)
+        {
             var origin = OnMain(() => AbsoluteBounds(canvas).Location);
             void Send(SKTouchAction action, Point point)
             {

@@ -159,12 +159,6 @@ namespace OneLineDrawingDuel.Tests
             }
         }
 
-        public bool Received(string response)
-        {
-            lock (_inbox)
-                return _inbox.Any(m => (string)m["Response"] == response);
-        }
-
         public void Dispose()
         {
             try
