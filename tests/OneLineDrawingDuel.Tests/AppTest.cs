@@ -64,8 +64,19 @@ namespace OneLineDrawingDuel.Tests
 
         protected void Restart()
         {
-            Phone.Quit();
+            Quit();
             Phone = Phone.Start(DataFolder);
+        }
+
+        /// <summary>
+        /// Quits the app and waits until its connection is closed and its disconnect handled, so that
+        /// nothing of it reaches the next app that the process starts.
+        /// </summary>
+        void Quit()
+        {
+            var bag = OnMain(() => DataBag.Instance);
+            Phone.Quit();
+            WaitFor(() => bag.Online.WebSocket == null && !bag.User.LoggedIn);
         }
 
         protected static void WaitFor(Func<bool> condition, int timeoutMillis = 8000)
@@ -170,7 +181,7 @@ namespace OneLineDrawingDuel.Tests
 
         public virtual void Dispose()
         {
-            Phone.Quit();
+            Quit();
             Console.SetOut(_console);
             Directory.Delete(DataFolder, true);
         }

@@ -89,6 +89,20 @@ namespace OneLineDrawingDuel.Tests
         }
 
         [Fact]
+        public void ADisconnectDropsTheWaitingMessagesWithoutAnError()
+        {
+            OnMain(() => _recorder.Busy = true);
+            Receive("opponentleft", "success", null);
+            OnMain(() => WebsocketMessageHandler.OnWebSocketDisconnected());
+            OnMain(() => _recorder.Busy = false);
+            Receive("getconnecteduserscount", "success", 2);
+
+            WaitFor(() => _recorder.Calls.Count == 2);
+            Phone.Wait(300);
+            Assert.Equal(new[] { "OnWebSocketDisconnected()", "ResponseGetConnectedUsersCount(True,2)" }, Calls);
+        }
+
+        [Fact]
         public void AMessageThatCannotBeReadIsReportedWithItsErrorCode()
         {
             Receive("%%%");

@@ -55,7 +55,9 @@ namespace OneLineDrawingDuel.WebSocket
 					}
 				}
 
-				await OnWebSocketMessageImpl(firstMsg);
+				// A retry finds the queue empty when a disconnect has dropped its message.
+				if (firstMsg.Length > 0)
+					await OnWebSocketMessageImpl(firstMsg);
 			}
 		}
 
