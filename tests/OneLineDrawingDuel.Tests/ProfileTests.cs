@@ -91,8 +91,8 @@ namespace OneLineDrawingDuel.Tests
             Tap(Find<SKCanvasView>(question, canvas => canvas.X > 100));
 
             WaitFor(() => Me.Id == bob.User.Id && DataBag.Instance.PracticeProgress.Get(1, 0) == 555);
-            WaitFor(() => DataBag.Instance.User.LoggedIn && State == GAMESTATE.MAIN_MENU, 15000);
             Assert.Equal(bob.User.Guid, Me.Guid);
+            WaitFor(() => Output.Contains($"[server] ?: login {{\"Id\":{bob.User.Id},\"Guid\":\"{bob.User.Guid}\"") && DataBag.Instance.User.LoggedIn, 15000);
         }
 
         [Fact]
