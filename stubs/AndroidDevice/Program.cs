@@ -30,7 +30,7 @@ while ((line = Console.ReadLine()) != null)
             case "shot": phone.Shot(words[1]); Console.WriteLine($"saved {words[1]}"); break;
             case "tap": phone.Tap(N(1), N(2)); break;
             case "drag": phone.Drag(Enumerable.Range(0, (words.Length - 1) / 2).Select(i => new Point(N(1 + 2 * i), N(2 + 2 * i))).ToArray()); break;
-            case "type": phone.Type(line.Substring(line.IndexOf(' ') + 1)); break;
+            case "type": phone.Type(words.Length > 1 ? line.Substring(line.IndexOf(' ') + 1) : ""); break;
             case "scroll": phone.Scroll(N(1), N(2), N(3)); break;
             case "back": phone.Back(); break;
             case "sleep": phone.Sleep(); break;
