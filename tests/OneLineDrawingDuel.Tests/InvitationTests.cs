@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using OneLineDrawingDuel.GUI.Dialog;
 using OneLineDrawingDuel.JSON.Websocket.Request;
 using OneLineDrawingDuel.Model;
@@ -60,6 +61,12 @@ namespace OneLineDrawingDuel.Tests
             var ask = Popup<DialogInvitationAsk>();
             Text(ask, string.Format(AppResource.IDS_OPPONENT_INVITATION, "Bob"));
             Assert.Equal(GAMESTATE.GAME_WAITING_INVITED_ASK_GAME, State);
+            Tap(Find<SKCanvasView>(ask, canvas => canvas.Height >= 80));
+            Text(Popup<DialogProfileView>(), "Bob");
+            Phone.Wait(300);
+            Assert.Single(Regex.Matches(Output, ": getuserinfo "));
+            Phone.Back();
+            WaitFor(() => !Shown<DialogProfileView>());
             Tap(Find<SKCanvasView>(ask, canvas => canvas.X < 100 && canvas.Height < 80));
             Assert.Equal("cancel", (string)_bob.Expect("gameinvitereply")["Param"]["reply"]);
             WaitFor(() => !Shown<DialogInvitationAsk>() && State == GAMESTATE.MAIN_MENU);

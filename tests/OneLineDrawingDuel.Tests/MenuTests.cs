@@ -1,8 +1,10 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using OneLineDrawingDuel.GUI.Dialog;
 using OneLineDrawingDuel.JSON;
 using OneLineDrawingDuel.Model;
 using OneLineDrawingDuel.Resources;
+using Rg.Plugins.Popup.Services;
 using SkiaSharp.Views.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
@@ -24,13 +26,24 @@ namespace OneLineDrawingDuel.Tests
             WaitFor(() => !Shown<DialogImageList>());
         }
 
+        /// <summary>A finger pressed on the canvas and held there before it is lifted.</summary>
+        void Hold(SKCanvasView canvas, double x, double y)
+        {
+            WaitFor(() => canvas.Snapshot != null && PopupNavigation.Instance.PopupStack.Count == 0);
+            var location = OnMain(() => new SkiaSharp.SKPoint((float)(canvas.Width * x), (float)(canvas.Height * y)));
+            OnMain(() => canvas.SendTouch(new SKTouchEventArgs(1, SKTouchAction.Pressed, location)));
+            Phone.Wait(1100);
+            OnMain(() => canvas.SendTouch(new SKTouchEventArgs(1, SKTouchAction.Released, location)));
+            Phone.Wait(100);
+        }
+
         [Fact]
         public void TheProfileEditorSavesABlankNameAsTheDefaultWithTheChosenAvatarAndFlag()
         {
             OnMain(() => DataBag.Instance.User.Data.Name = "Ada");
-            WaitFor(() => ProfileCanvas.Snapshot != null);
-            Tap(ProfileCanvas, 0.91, 0.2);
+            Hold(ProfileCanvas, 0.91, 0.2);
             var editor = Popup<DialogProfileEdit>();
+            Assert.Single(OnMain(() => PopupNavigation.Instance.PopupStack));
             Tap(Find<Entry>(editor));
             Phone.Type("   ");
             PickImage(editor.FindByName<VisualElement>("_SKCanvasViewIcon"), 3);
@@ -66,8 +79,9 @@ namespace OneLineDrawingDuel.Tests
         [Fact]
         public void TheSwitchesChangeTheSettingsWhichAreSavedWhenTheDialogCloses()
         {
-            TapMenu(0.75, 0.85);
+            Hold(Page.FindByName<SKCanvasView>("_SKCanvasViewMenu"), 0.75, 0.85);
             var settings = Popup<DialogSettings>();
+            Assert.Single(Regex.Matches(Output, @"\[audio\] player 1 play"));
             var switches = OnMain(() => Screen.Descendants(settings).OfType<Switch>().ToList());
 
             Tap(switches[0]);

@@ -205,9 +205,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
         {
             try
             {
-                // Both press and release fire the callback, so a single tap reports the opponent
-                // twice.
-                if (e.ActionType == SKTouchAction.Pressed || e.ActionType == SKTouchAction.Released)
+                // Only the press fires the callback, so a single tap reports the opponent once.
+                if (e.ActionType == SKTouchAction.Pressed)
                 {
                     Model.Audio.Instance.PlaySound(Model.Audio.SOUNDS.CLICK);
                     _callback.OnOpponentClicked(_opponent);

@@ -96,12 +96,13 @@ namespace OneLineDrawingDuel.GUI.MainMenu
                 int cells = 10;
                 int cellWidth = e.Info.Width / cells;
                 int cellHeight = e.Info.Height / cells;
+                System.Random random = new System.Random();
                 for (int row = 0; row < cells; row++)
                 {
                     for (int column = 0; column < cells; column++)
                     {
-                        int radius = new System.Random().Next(3, 10);
-                        SKPoint point = new SKPoint(new System.Random().Next(column * cellWidth, column * cellWidth + cellWidth), new System.Random().Next(row * cellHeight, row * cellHeight + cellHeight));
+                        int radius = random.Next(3, 10);
+                        SKPoint point = new SKPoint(random.Next(column * cellWidth, column * cellWidth + cellWidth), random.Next(row * cellHeight, row * cellHeight + cellHeight));
                         _circles.Add(new SKPoint3(point.X, point.Y, radius));
                     }
                 }
@@ -194,7 +195,7 @@ namespace OneLineDrawingDuel.GUI.MainMenu
         internal void Touch(object sender, SKTouchEventArgs e)
         {
             SKCanvasView canvasView = sender as SKCanvasView;
-            if (e.ActionType == SKTouchAction.Pressed || e.ActionType == SKTouchAction.Released)
+            if (e.ActionType == SKTouchAction.Pressed)
             {
                 // Touches in the top 10% are ignored; 10–45% opens the duel, 45–72.5% practice,
                 // and below that the left or right half picks highscore or settings.

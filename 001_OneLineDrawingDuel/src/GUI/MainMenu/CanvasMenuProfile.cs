@@ -40,12 +40,13 @@ namespace OneLineDrawingDuel.GUI.MainMenu
                 // a third of the height high.
                 int cellWidth = e.Info.Width / rows / 3;
                 int cellHeight = e.Info.Height / rows;
+                System.Random random = new System.Random();
                 for (int row = 0; row < rows; row++)
                 {
                     for (int column = 0; column < rows * 3; column++)
                     {
-                        int radius = new System.Random().Next(3, 10);
-                        SKPoint point = new SKPoint(new System.Random().Next(column * cellWidth, column * cellWidth + cellWidth), new System.Random().Next(row * cellHeight, row * cellHeight + cellHeight));
+                        int radius = random.Next(3, 10);
+                        SKPoint point = new SKPoint(random.Next(column * cellWidth, column * cellWidth + cellWidth), random.Next(row * cellHeight, row * cellHeight + cellHeight));
                         _circles.Add(new SKPoint3(point.X, point.Y, radius));
                     }
                 }
@@ -58,7 +59,10 @@ namespace OneLineDrawingDuel.GUI.MainMenu
                 paint.Color = Xamarin.Forms.Color.FromHex("66F5DEB3").ToSKColor();
                 foreach (SKPoint3 circle in _circles)
                 {
-                    paint.MaskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, SKMaskFilter.ConvertRadiusToSigma(circle.Z / 2));
+                    using (SKMaskFilter maskFilter = SKMaskFilter.CreateBlur(SKBlurStyle.Normal, SKMaskFilter.ConvertRadiusToSigma(circle.Z / 2)))
+                    {
+                        paint.MaskFilter = maskFilter;
+                    }
                     canvas.DrawCircle(circle.X, circle.Y, circle.Z, paint);
                 }
             }
@@ -197,7 +201,7 @@ namespace OneLineDrawingDuel.GUI.MainMenu
 
         internal void Touch(object sender, SKTouchEventArgs e)
         {
-            if (e.ActionType == SKTouchAction.Pressed || e.ActionType == SKTouchAction.Released)
+            if (e.ActionType == SKTouchAction.Pressed)
             {
                 // The hit area is grown by half its size on every side, so it is twice as wide and
                 // tall as the drawn icon.
