@@ -98,9 +98,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
         {
             try
             {
-                // Any touch event passes this check, not only a release. Later events from the
-                // same gesture within 1000 ms are ignored.
-                if ((DateTime.Now - _lastButtonCancelClickedTick).TotalMilliseconds > 1000)
+                // Only a press passes this check, and no more than one press within 1000 ms.
+                if ((e == null || e.ActionType == SKTouchAction.Pressed) && (DateTime.Now - _lastButtonCancelClickedTick).TotalMilliseconds > 1000)
                 {
                     Audio.Instance.PlaySound(Audio.SOUNDS.CLICK, false);
                     _callback.OnReplyLeft(this);
@@ -124,7 +123,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
         {
             try
             {
-                if ((DateTime.Now - _lastButtonCancelClickedTick).TotalMilliseconds > 1000)
+                if ((e == null || e.ActionType == SKTouchAction.Pressed) && (DateTime.Now - _lastButtonCancelClickedTick).TotalMilliseconds > 1000)
                 {
                     Audio.Instance.PlaySound(Audio.SOUNDS.CLICK, false);
                     _callback.OnReplyRight(this);

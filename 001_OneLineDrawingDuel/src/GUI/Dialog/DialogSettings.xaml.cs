@@ -139,7 +139,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
         {
             try
             {
-                if ((DateTime.Now - this._lastButtonClickedTick).TotalMilliseconds > 750)
+                if (e.ActionType == SKTouchAction.Pressed && (DateTime.Now - this._lastButtonClickedTick).TotalMilliseconds > 750)
                 {
                     this._lastButtonClickedTick = DateTime.Now;
 
