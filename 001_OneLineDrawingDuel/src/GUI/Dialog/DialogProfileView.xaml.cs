@@ -126,7 +126,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
 
                 // Visible is cleared first, so the polling loop in OnAppearingAnimationEnd ends
                 // even if this base call throws.
-                base.OnDisappearingAnimationBegin();
+                base.OnDisappearing();
             }
             catch (Exception) { }
         }

@@ -73,7 +73,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
                 catch (Exception)
                 {
                 }
-                base.OnDisappearingAnimationBegin();
+                base.OnDisappearing();
             }
             catch (Exception)
             {
