@@ -27,7 +27,7 @@ namespace OneLineDrawingDuel.Model
             };
         }
 
-        public bool IsRegistered { get { return string.IsNullOrEmpty(Data.Guid); } }
+        public bool IsRegistered { get { return !string.IsNullOrEmpty(Data.Guid); } }
 
         public bool LoggedIn { get { return _loggedIn; } set { _loggedIn = value; } }
 
