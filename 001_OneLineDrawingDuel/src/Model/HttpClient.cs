@@ -23,8 +23,8 @@ namespace OneLineDrawingDuel.Model
                     {
                         _httpClient = new System.Net.Http.HttpClient();
                     }
+                    return _httpClient;
                 }
-                return _httpClient;
             }
         }
 
@@ -54,7 +54,10 @@ namespace OneLineDrawingDuel.Model
         /// </summary>
         public static Task<HttpResponseMessage> GetAsync(string url)
         {
-            _activeConnection++;
+            lock (_lock)
+            {
+                _activeConnection++;
+            }
 
             return HttpClientInstance.GetAsync(url);
         }

@@ -164,7 +164,7 @@ namespace OneLineDrawingDuel.WebSocket
 			}
 			catch (Exception x)
 			{
-				await DataBag.Instance.CurrentWebsocketMessageHandler?.OnError(errorCode, x);
+				await (DataBag.Instance.CurrentWebsocketMessageHandler?.OnError(errorCode, x) ?? Task.CompletedTask);
 			}
 		}
 	}
