@@ -5,7 +5,7 @@ using System.IO;
 
 namespace Plugin.SimpleAudioPlayer
 {
-    public interface ISimpleAudioPlayer
+    public interface ISimpleAudioPlayer : IDisposable
     {
         bool Load(Stream audioStream);
         void Play();
@@ -61,6 +61,8 @@ namespace Plugin.SimpleAudioPlayer
             }
 
             public void Seek(double position) { }
+
+            public void Dispose() => _loaded = false;
 
             void Report(string what) => Console.WriteLine($"[audio] player {_id} {what}");
         }

@@ -94,6 +94,9 @@ namespace OneLineDrawingDuel.Model {
 
 		public void UnloadMusics() {
 			StopMusicAll();
+			foreach (KeyValuePair<MUSICS, ISimpleAudioPlayer> element in _playersMusic) {
+				element.Value.Dispose();
+			}
 			_playersMusic.Clear();
 		}
 		//load sounds on app start
