@@ -161,8 +161,11 @@ namespace OneLineDrawingDuel.GUI.Game
             // Gradient for last point
             if (_drawing.PointsSolved.Count > 0)
             {
-                _pointPaintSolvedLast.Shader = SKShader.CreateRadialGradient(new SKPoint((float)_drawing.PointsSolved.Last().X, (float)_drawing.PointsSolved.Last().Y),
-                    (float)Point.Radius * 2, new SKColor[] { SKColors.White, Colors.GetColor(Colors.COLOR.MEDIUM).ToSKColor() }, null, SKShaderTileMode.Clamp);
+                using (SKShader shader = SKShader.CreateRadialGradient(new SKPoint((float)_drawing.PointsSolved.Last().X, (float)_drawing.PointsSolved.Last().Y),
+                    (float)Point.Radius * 2, new SKColor[] { SKColors.White, Colors.GetColor(Colors.COLOR.MEDIUM).ToSKColor() }, null, SKShaderTileMode.Clamp))
+                {
+                    _pointPaintSolvedLast.Shader = shader;
+                }
             }
 
             // Draw solved points
@@ -225,8 +228,11 @@ namespace OneLineDrawingDuel.GUI.Game
                                 {
                                     // On a win every solved point except the last is repainted
                                     // with its own gradient centred on that point.
-                                    _pointPaintSolvedAll.Shader = SKShader.CreateRadialGradient(new SKPoint((float)point.X, (float)point.Y),
-                                        (float)Point.Radius, new SKColor[] { SKColors.White, Colors.GetColor(Colors.COLOR.MEDIUM).ToSKColor() }, null, SKShaderTileMode.Clamp);
+                                    using (SKShader shader = SKShader.CreateRadialGradient(new SKPoint((float)point.X, (float)point.Y),
+                                        (float)Point.Radius, new SKColor[] { SKColors.White, Colors.GetColor(Colors.COLOR.MEDIUM).ToSKColor() }, null, SKShaderTileMode.Clamp))
+                                    {
+                                        _pointPaintSolvedAll.Shader = shader;
+                                    }
 
                                     canvas.DrawCircle(new SKPoint((float)point.X, (float)point.Y), (float)Point.Radius, _pointPaintSolvedAll);
                                 }
