@@ -110,8 +110,8 @@ namespace OneLineDrawingDuel.WebSocket
 				else if (jsonResponse.Response.ToLower() == Const.WEBSOCKET_MESSAGE.opponentwin.ToString())
 				{
 					errorCode = 5009;
-					JSONOpponentWin jsonGuessLetter = JsonConvert.DeserializeObject<JSONOpponentWin>(message);
-					await DataBag.Instance.CurrentWebsocketMessageHandler?.ResponseOpponentWin(jsonResponse.Result.ToLower() == "success", jsonGuessLetter.Param.score);
+					JSONOpponentWin jsonOpponentWin = JsonConvert.DeserializeObject<JSONOpponentWin>(message);
+					await DataBag.Instance.CurrentWebsocketMessageHandler?.ResponseOpponentWin(jsonResponse.Result.ToLower() == "success", jsonOpponentWin.Param.score);
 				}
 				else if (jsonResponse.Response.ToLower() == Const.WEBSOCKET_MESSAGE.refreshuser.ToString())
 				{

@@ -86,10 +86,10 @@ namespace OneLineDrawingDuel.Droid.DependencyServices
                 try
                 {
                     base.OnAdFailedToLoad(errorCode);
-                    Handler hand = new Handler();
+                    Handler handler = new Handler();
                     // After a failed load, wait 10000 ms (10 s) before retrying, so repeated
                     // failures do not send ad requests back to back.
-                    hand.PostDelayed(new Java.Lang.Runnable(() =>
+                    handler.PostDelayed(new Java.Lang.Runnable(() =>
                     {
                         _owner?.LoadAd();
                     }), 10000);

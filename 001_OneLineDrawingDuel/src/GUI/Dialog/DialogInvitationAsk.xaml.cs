@@ -21,7 +21,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
         private JSON.UserDataShort _opponent;
         private bool _buttonsEnabled;
         private Model.GAMESTATE _lastState;
-        private DateTime _lastButtonCancelClickedTick;
+        private DateTime _lastButtonClickedTick;
 
         public JSON.UserDataShort Opponent
         {
@@ -64,7 +64,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
         {
             _buttonsEnabled = true;
             // MinValue makes the first tap always pass the one-second throttle.
-            _lastButtonCancelClickedTick = DateTime.MinValue;
+            _lastButtonClickedTick = DateTime.MinValue;
 
             // The view model must exist before InitializeComponent so the XAML binding to
             // IsPractice resolves against it.
@@ -248,11 +248,11 @@ namespace OneLineDrawingDuel.GUI.Dialog
                         // Accept and cancel share this one timestamp, so any accepted tap on
                         // either button blocks both for the next second. This guards against
                         // double taps and against back-button repeats.
-                        if ((DateTime.Now - _lastButtonCancelClickedTick).TotalMilliseconds > 1000)
+                        if ((DateTime.Now - _lastButtonClickedTick).TotalMilliseconds > 1000)
                         {
                             Util.ButtonClickAnimator.Click(sender);
                             _callback.OnCancel();
-                            _lastButtonCancelClickedTick = DateTime.Now;
+                            _lastButtonClickedTick = DateTime.Now;
                         }
                     }
                 }
@@ -292,11 +292,11 @@ namespace OneLineDrawingDuel.GUI.Dialog
                     {
                         // This reads the same timestamp that cancel writes, so accepting within a
                         // second of cancelling (or of accepting) is ignored.
-                        if ((DateTime.Now - _lastButtonCancelClickedTick).TotalMilliseconds > 1000)
+                        if ((DateTime.Now - _lastButtonClickedTick).TotalMilliseconds > 1000)
                         {
                             Util.ButtonClickAnimator.Click(sender);
                             _callback.OnAccept();
-                            _lastButtonCancelClickedTick = DateTime.Now;
+                            _lastButtonClickedTick = DateTime.Now;
                         }
                     }
                 }

@@ -31,7 +31,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
         /// Shared by both buttons, so a tap on either blocks both for one second. MinValue lets the
         /// first tap through.
         /// </summary>
-        private DateTime _lastButtonCancelClickedTick = DateTime.MinValue;
+        private DateTime _lastButtonClickedTick = DateTime.MinValue;
 
         public DialogQuestion(IDialogQuestionCallback callback, String question, String leftButtonText, String rightButtonText)
         {
@@ -99,13 +99,13 @@ namespace OneLineDrawingDuel.GUI.Dialog
             try
             {
                 // Only a press passes this check, and no more than one press within 1000 ms.
-                if ((e == null || e.ActionType == SKTouchAction.Pressed) && (DateTime.Now - _lastButtonCancelClickedTick).TotalMilliseconds > 1000)
+                if ((e == null || e.ActionType == SKTouchAction.Pressed) && (DateTime.Now - _lastButtonClickedTick).TotalMilliseconds > 1000)
                 {
                     Audio.Instance.PlaySound(Audio.SOUNDS.CLICK, false);
                     _callback.OnReplyLeft(this);
                     // Set only after the callback returns. If the callback throws, the catch skips
                     // this line and the next tap is not blocked.
-                    _lastButtonCancelClickedTick = DateTime.Now;
+                    _lastButtonClickedTick = DateTime.Now;
                 }
                 if (e != null)
                 {
@@ -123,11 +123,11 @@ namespace OneLineDrawingDuel.GUI.Dialog
         {
             try
             {
-                if ((e == null || e.ActionType == SKTouchAction.Pressed) && (DateTime.Now - _lastButtonCancelClickedTick).TotalMilliseconds > 1000)
+                if ((e == null || e.ActionType == SKTouchAction.Pressed) && (DateTime.Now - _lastButtonClickedTick).TotalMilliseconds > 1000)
                 {
                     Audio.Instance.PlaySound(Audio.SOUNDS.CLICK, false);
                     _callback.OnReplyRight(this);
-                    _lastButtonCancelClickedTick = DateTime.Now;
+                    _lastButtonClickedTick = DateTime.Now;
                 }
                 if (e != null)
                 {

@@ -112,8 +112,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
                 }
 
                 using (SKPaint paint = new SKPaint())
-                using (var servicesStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
-                using (var managedStream = new SKManagedStream(servicesStream))
+                using (var fontStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
+                using (var managedStream = new SKManagedStream(fontStream))
                 using (var typeface = SKTypeface.FromStream(managedStream))
                 {
                     paint.Typeface = typeface;

@@ -109,8 +109,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
                 // The font resource is reopened and decoded on every paint; the using chain
                 // disposes the typeface before the resource stream.
                 using (SKPaint paint = new SKPaint())
-                using (var servicesStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
-                using (var managedStream = new SKManagedStream(servicesStream))
+                using (var fontStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
+                using (var managedStream = new SKManagedStream(fontStream))
                 using (var typeface = SKTypeface.FromStream(managedStream))
                 {
                     paint.Typeface = typeface;
@@ -191,8 +191,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
                 SKCanvas canvas = e.Surface.Canvas;
                 canvas.Clear();
                 using (SKPaint paint = new SKPaint())
-                using (var servicesStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
-                using (var managedStream = new SKManagedStream(servicesStream))
+                using (var fontStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
+                using (var managedStream = new SKManagedStream(fontStream))
                 using (var typeface = SKTypeface.FromStream(managedStream))
                 {
                     paint.Typeface = typeface;
@@ -257,8 +257,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
                 SKCanvas canvas = e.Surface.Canvas;
                 canvas.Clear();
                 using (SKPaint paint = new SKPaint())
-                using (var servicesStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
-                using (var managedStream = new SKManagedStream(servicesStream))
+                using (var fontStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
+                using (var managedStream = new SKManagedStream(fontStream))
                 using (var typeface = SKTypeface.FromStream(managedStream))
                 {
                     paint.Typeface = typeface;
@@ -320,8 +320,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
                 SKCanvas canvas = e.Surface.Canvas;
                 canvas.Clear();
                 using (SKPaint paint = new SKPaint())
-                using (var servicesStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
-                using (var managedStream = new SKManagedStream(servicesStream))
+                using (var fontStream = Xamarin.Forms.Application.Current.GetType().Assembly.GetManifestResourceStream(Const.FONT.RESOURCE))
+                using (var managedStream = new SKManagedStream(fontStream))
                 using (var typeface = SKTypeface.FromStream(managedStream))
                 {
                     paint.Typeface = typeface;
