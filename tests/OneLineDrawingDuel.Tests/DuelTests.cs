@@ -93,7 +93,7 @@ namespace OneLineDrawingDuel.Tests
         public void TheTimeRunningOutEndsTheDuel()
         {
             StartRandomDuel();
-            OnMain(() => ViewModel.TimerGameTimeCoundDown.Start(1));
+            OnMain(() => ViewModel.TimerGameTimeCountDown.Start(1));
 
             WaitFor(() => Game.GameOverMessage == AppResource.IDS_TIMEOUT);
             _bob.Send(new JSONGameFinished(JSONGameFinished.REASON.timeout));

@@ -144,8 +144,8 @@ namespace OneLineDrawingDuel.GUI
 
             _dialogUsers = new DialogUsers(this);
             _dialogNewGameWaiting = new DialogNewGameWaiting(this);
-            _viewModel.TimerGameTimeCoundDown = new TimerCountDown(this);
-            _viewModel.TimerGameTimeCoundUp = new TimerCountUp(this);
+            _viewModel.TimerGameTimeCountDown = new TimerCountDown(this);
+            _viewModel.TimerGameTimeCountUp = new TimerCountUp(this);
 
             ResetAppToMainScreen();
 
@@ -395,7 +395,7 @@ namespace OneLineDrawingDuel.GUI
                     }
                     else if (_viewModel.GameState == GAMESTATE.GAME_PRACTICE && ((ICanvasGameCallback)this).IsPlaying)
                     {
-                        _viewModel.TimerGameTimeCoundUp.Stop();
+                        _viewModel.TimerGameTimeCountUp.Stop();
                         Audio.Instance.PlaySound(Audio.SOUNDS.CLICK);
                         await PopupHelper.ShowPopup(new DialogQuestion(this, AppResource.IDS_QUIT_GAME + "?", AppResource.IDS_NO, AppResource.IDS_YES));
                     }
@@ -579,8 +579,8 @@ namespace OneLineDrawingDuel.GUI
                 if ((DataBag.Instance.Online?.IsConnected ?? false) && _viewModel.GameState == GAMESTATE.GAME)
                 {
                     // The remaining seconds on the countdown are sent as the win score.
-                    _winTimer = _viewModel.TimerGameTimeCoundDown.TimeLeft;
-                    _viewModel.TimerGameTimeCoundDown.Stop();
+                    _winTimer = _viewModel.TimerGameTimeCountDown.TimeLeft;
+                    _viewModel.TimerGameTimeCountDown.Stop();
                     PlayStarAnimation();
                     DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new JSONGameFinished(JSONGameFinished.REASON.win, _winTimer)), true);
                     Audio.Instance.PlaySound(Audio.SOUNDS.WIN);
@@ -591,8 +591,8 @@ namespace OneLineDrawingDuel.GUI
                 {
                     // In practice, the win time is the elapsed time in milliseconds. A smaller
                     // value is a better record.
-                    _winTimer = _viewModel.TimerGameTimeCoundUp.TimeElapsedMSec;
-                    _viewModel.TimerGameTimeCoundUp.Stop();
+                    _winTimer = _viewModel.TimerGameTimeCountUp.TimeElapsedMSec;
+                    _viewModel.TimerGameTimeCountUp.Stop();
                     _canvasGame.IsDrawingInProgress = false;
                     if (DataBag.Instance.PracticeProgress.IsRecord(_viewModel.CurrentLevelPack.Index, _viewModel.CurrentLevel, _winTimer))
                     {
@@ -950,7 +950,7 @@ namespace OneLineDrawingDuel.GUI
                 await PopupHelper.HidePopup(_dialogInvitationAsk);
 
                 if (_viewModel.GameState == GAMESTATE.GAME_PRACTICE)
-                    _viewModel.TimerGameTimeCoundUp.Start(false);
+                    _viewModel.TimerGameTimeCountUp.Start(false);
             }
             catch (Exception) { }
             finally
@@ -1130,8 +1130,8 @@ namespace OneLineDrawingDuel.GUI
                     // Both pack-completion flags are cleared at the start of every practice level.
                     _lastLevelPackCompleted =
                     _levelPackCompleted = false;
-                    _viewModel.TimerGameTimeCoundUp.Start(true);
-                    ((ITimerCountUpCallback)this).Tick(_viewModel.TimerGameTimeCoundUp.TimeElapsedMSec);
+                    _viewModel.TimerGameTimeCountUp.Start(true);
+                    ((ITimerCountUpCallback)this).Tick(_viewModel.TimerGameTimeCountUp.TimeElapsedMSec);
                 }
             }
             catch (Exception) { }
@@ -1224,7 +1224,7 @@ namespace OneLineDrawingDuel.GUI
                     await PopupHelper.HidePopup(callerDialog);
                     // Answering "no" to quit resumes the practice timer that was stopped when the
                     // dialog opened. A running duel timer is never paused.
-                    _viewModel.TimerGameTimeCoundUp.Start(false);
+                    _viewModel.TimerGameTimeCountUp.Start(false);
                 }
                 else if (_viewModel.GameState == GAMESTATE.GAME)
                 {
@@ -1306,7 +1306,7 @@ namespace OneLineDrawingDuel.GUI
                 // The countdown stops itself if the duel is no longer running. The label is still
                 // updated and the timeout branch can still fire on this tick.
                 if (_viewModel.GameState != GAMESTATE.GAME)
-                    _viewModel.TimerGameTimeCoundDown.Stop();
+                    _viewModel.TimerGameTimeCountDown.Stop();
 
                 TimerText = timeLeft.ToString();
 
@@ -1316,7 +1316,7 @@ namespace OneLineDrawingDuel.GUI
                     Audio.Instance.PlaySound(Audio.SOUNDS.CLICK);
                 else if (timeLeft < 1)
                 {
-                    _viewModel.TimerGameTimeCoundDown.Stop();
+                    _viewModel.TimerGameTimeCountDown.Stop();
                     GameOverReason = AppResource.IDS_TIMEOUT;
                     Audio.Instance.PlaySound(Audio.SOUNDS.TIMEOVER);
                     DataBag.Instance.Online.SendMessage(JsonConvert.SerializeObject(new JSONGameFinished(JSONGameFinished.REASON.timeout, 0)), true);
@@ -1331,7 +1331,7 @@ namespace OneLineDrawingDuel.GUI
             try
             {
                 if (_viewModel.GameState != GAMESTATE.GAME_PRACTICE)
-                    _viewModel.TimerGameTimeCoundUp.Stop();
+                    _viewModel.TimerGameTimeCountUp.Stop();
 
                 // The label shows whole seconds only. For example, 12345 ms is shown as 12.
                 TimerText = (elapsedMSec / 1000).ToString();
@@ -1467,7 +1467,7 @@ namespace OneLineDrawingDuel.GUI
                     else
                         _connectOnlineTry = 0;
                 }
-                catch (Exception _)
+                catch (Exception)
                 {
                     _connectOnlineTry++;
                     try
@@ -1736,8 +1736,8 @@ namespace OneLineDrawingDuel.GUI
                     {
                         // The first Tick is invoked directly so the label and the timeout check
                         // update immediately instead of waiting for the first timer interval.
-                        _viewModel.TimerGameTimeCoundDown.Start(Const.ROUND_TIME);
-                        ((ITimerCountDownCallback)this).Tick(_viewModel.TimerGameTimeCoundDown.TimeLeft);
+                        _viewModel.TimerGameTimeCountDown.Start(Const.ROUND_TIME);
+                        ((ITimerCountDownCallback)this).Tick(_viewModel.TimerGameTimeCountDown.TimeLeft);
                     }
                 }
                 else if( _viewModel.GameState == GAMESTATE.GAME_WAITING_INVITATION )
@@ -1839,7 +1839,7 @@ namespace OneLineDrawingDuel.GUI
                 // this check a late opponent-win message could overwrite a local win.
                 if (_viewModel.GameState == GAMESTATE.GAME && !_canvasGame.Drawing.IsWin )
                 {
-                    _viewModel.TimerGameTimeCoundDown.Stop();
+                    _viewModel.TimerGameTimeCountDown.Stop();
                     GameOverReason = AppResource.IDS_YOU_LOST + Environment.NewLine + String.Format( AppResource.IDS_OPPONENT_WAS_QUICKER, _viewModel.Opponent?.Name);
                     await AskRematch();
                 }

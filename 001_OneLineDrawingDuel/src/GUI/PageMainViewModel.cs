@@ -45,14 +45,14 @@ namespace OneLineDrawingDuel.GUI
             // state; moving between other states leaves it alone.
             if (prevState == GAMESTATE.GAME && newGameState != GAMESTATE.GAME)
             {
-                this.TimerGameTimeCoundDown.Stop();
+                this.TimerGameTimeCountDown.Stop();
             }
 
             // The count-up timer belongs to practice rounds and is stopped only when leaving
             // GAME_PRACTICE.
             if (prevState == GAMESTATE.GAME_PRACTICE && newGameState != GAMESTATE.GAME_PRACTICE)
             {
-                this.TimerGameTimeCoundUp.Stop();
+                this.TimerGameTimeCountUp.Stop();
             }
 
             // GameVisible reads the state already set above, so the background matches the new
@@ -107,13 +107,13 @@ namespace OneLineDrawingDuel.GUI
             set;
         }
 
-        internal TimerCountDown TimerGameTimeCoundDown
+        internal TimerCountDown TimerGameTimeCountDown
         {
             get;
             set;
         }
 
-        internal TimerCountUp TimerGameTimeCoundUp
+        internal TimerCountUp TimerGameTimeCountUp
         {
             get;
             set;
