@@ -7,7 +7,6 @@ namespace OneLineDrawingDuel.GUI
     using OneLineDrawingDuel.ViewModel;
     using System;
     using System.Collections.Generic;
-    using System.Diagnostics;
     using System.Globalization;
     using System.Net.Http;
     using System.Threading.Tasks;
@@ -177,7 +176,6 @@ namespace OneLineDrawingDuel.GUI
             // Stays null when the request fails, the status is not a success or parsing throws,
             // since every exception is swallowed.
             string message = null;
-            Stopwatch stopwatch = Stopwatch.StartNew();
             try
             {
                 HttpResponseMessage response = await HttpClient.GetAsync(URL.INFO_SERVER ?? "");
@@ -215,7 +213,6 @@ namespace OneLineDrawingDuel.GUI
             // Stays 0 when the request fails, the status is not a success, the key is missing or
             // parsing throws, since every exception is swallowed.
             int minVer = 0;
-            Stopwatch stopwatch = Stopwatch.StartNew();
             try
             {
                 HttpResponseMessage response = await HttpClient.GetAsync(URL.MINVER_SERVER ?? "");

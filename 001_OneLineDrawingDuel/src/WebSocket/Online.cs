@@ -79,8 +79,6 @@ namespace OneLineDrawingDuel.WebSocket
 
 		private async Task EnterWebsocketReadLoop()
 		{
-			var cts = new CancellationTokenSource();
-
 			await Task.Factory.StartNew(() => WebSocketLoop(), TaskCreationOptions.LongRunning);
 		}
 
@@ -99,9 +97,7 @@ namespace OneLineDrawingDuel.WebSocket
 					if (result.MessageType == WebSocketMessageType.Text)
 					{
 						byte[] received = receiveBuffer.Skip(receiveBuffer.Offset).Take(result.Count).ToArray();
-						string sss = Encoding.UTF8.GetString(received);
-
-						receivedMessage += sss;
+						receivedMessage += Encoding.UTF8.GetString(received);
 
 						if (result.EndOfMessage)
 						{

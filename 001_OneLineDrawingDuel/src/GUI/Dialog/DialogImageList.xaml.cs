@@ -85,7 +85,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
 				
 				float size = Math.Min(e.Info.Width, e.Info.Height) * 0.8f;
 				// The larger side of the picture is scaled to fit, which keeps the aspect ratio.
-				var maxSize = (float)Math.Max(svg.Picture.CullRect.Width, svg.Picture.CullRect.Height);
+				var maxSize = Math.Max(svg.Picture.CullRect.Width, svg.Picture.CullRect.Height);
 
 				float scale = size / maxSize;
 				var matrix = SKMatrix.MakeScale(scale, scale);

@@ -288,8 +288,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
 
                                 paint.Color = Xamarin.Forms.Color.FromHex("C4484C").ToSKColor();
                                 SKRect loseRc = e.Info.Rect;
-                                loseRc.Top = (float)(e.Info.Rect.MidY - (e.Info.Rect.Height / 18));
-                                loseRc.Bottom = (float)(e.Info.Rect.MidY + (e.Info.Rect.Height / 18));
+                                loseRc.Top = e.Info.Rect.MidY - (e.Info.Rect.Height / 18);
+                                loseRc.Bottom = e.Info.Rect.MidY + (e.Info.Rect.Height / 18);
                                 // The whole bar is first painted in the loss color, and the other
                                 // two rectangles are drawn over it from the left; its height is
                                 // one ninth of the canvas, centered.
@@ -303,21 +303,21 @@ namespace OneLineDrawingDuel.GUI.Dialog
 
                                 paint.Color = Model.Colors.BACKGROUND.ToSKColor();
                                 SKRect winRc = e.Info.Rect;
-                                winRc.Top = (float)(e.Info.Rect.MidY - (e.Info.Rect.Height / 18));
-                                winRc.Bottom = (float)(e.Info.Rect.MidY + (e.Info.Rect.Height / 18));
+                                winRc.Top = e.Info.Rect.MidY - (e.Info.Rect.Height / 18);
+                                winRc.Bottom = e.Info.Rect.MidY + (e.Info.Rect.Height / 18);
                                 // Paints the background color over the non-lost share, so games
                                 // that are neither won nor lost show as a gap between the green
                                 // and red parts.
-                                winRc.Right *= (float)(this.UserData.TotalPlay - this.UserData.Lose) / (float)this.UserData.TotalPlay;
+                                winRc.Right *= (float)(this.UserData.TotalPlay - this.UserData.Lose) / this.UserData.TotalPlay;
                                 canvas.DrawRect(winRc, paint);
 
                                 paint.Color = Model.Colors.GREEN_DARK.ToSKColor();
                                 winRc = e.Info.Rect;
-                                winRc.Top = (float)(e.Info.Rect.MidY - (e.Info.Rect.Height / 18));
-                                winRc.Bottom = (float)(e.Info.Rect.MidY + (e.Info.Rect.Height / 18));
+                                winRc.Top = e.Info.Rect.MidY - (e.Info.Rect.Height / 18);
+                                winRc.Bottom = e.Info.Rect.MidY + (e.Info.Rect.Height / 18);
                                 // Green covers the won share, for example 3 wins in 4 games fills
                                 // 75% of the width.
-                                winRc.Right *= (float)this.UserData.Win / (float)this.UserData.TotalPlay;
+                                winRc.Right *= (float)this.UserData.Win / this.UserData.TotalPlay;
                                 canvas.DrawRect(winRc, paint);
 
                                 paint.TextAlign = SKTextAlign.Left;
@@ -333,8 +333,8 @@ namespace OneLineDrawingDuel.GUI.Dialog
                                 paint.Color = Model.Colors.BACKGROUND.ToSKColor();
 
                                 SKRect winRc = e.Info.Rect;
-                                winRc.Top = (float)(e.Info.Rect.MidY - (e.Info.Rect.Height / 18));
-                                winRc.Bottom = (float)(e.Info.Rect.MidY + (e.Info.Rect.Height / 18));
+                                winRc.Top = e.Info.Rect.MidY - (e.Info.Rect.Height / 18);
+                                winRc.Bottom = e.Info.Rect.MidY + (e.Info.Rect.Height / 18);
                                 canvas.DrawRect(winRc, paint);
 
                                 paint.TextAlign = SKTextAlign.Right;

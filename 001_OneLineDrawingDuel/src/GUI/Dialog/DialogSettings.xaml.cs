@@ -127,7 +127,7 @@ namespace OneLineDrawingDuel.GUI.Dialog
                     paint.MeasureText(AppResource.IDS_SWITCH_USER, ref bounds);
                     // The caption baseline is the canvas bottom, centred under the button; the
                     // measured bounds are not used.
-                    canvas.DrawText(AppResource.IDS_SWITCH_USER, rect.MidX, (float)e.Info.Rect.Bottom, paint);
+                    canvas.DrawText(AppResource.IDS_SWITCH_USER, rect.MidX, e.Info.Rect.Bottom, paint);
                 }
             }
             catch (Exception ex)

@@ -139,14 +139,14 @@ namespace OneLineDrawingDuel.GUI.Game
                 // style.
                 if (!_drawing.EdgesSolved.Contains(edge))
                 {
-                    canvas.DrawLine((float)(edge.A.X), (float)(edge.A.Y), (float)(edge.B.X), (float)(edge.B.Y), _edgePaint);
+                    canvas.DrawLine(edge.A.X, edge.A.Y, edge.B.X, edge.B.Y, _edgePaint);
                 }
             }
 
             // Draw all solved edges
             foreach (var edgeSolved in _drawing.EdgesSolved)
             {
-                canvas.DrawLine((float)(edgeSolved.A.X), (float)(edgeSolved.A.Y), (float)(edgeSolved.B.X), (float)(edgeSolved.B.Y), _edgePaintSolved);
+                canvas.DrawLine(edgeSolved.A.X, edgeSolved.A.Y, edgeSolved.B.X, edgeSolved.B.Y, _edgePaintSolved);
             }
 
             // Draw all points
@@ -154,15 +154,15 @@ namespace OneLineDrawingDuel.GUI.Game
             {
                 if (!_drawing.PointsSolved.Contains(point))
                 {
-                    canvas.DrawCircle(new SKPoint((float)(point.X), (float)(point.Y)), Point.Radius, _pointPaint);
+                    canvas.DrawCircle(new SKPoint(point.X, point.Y), Point.Radius, _pointPaint);
                 }
             }
 
             // Gradient for last point
             if (_drawing.PointsSolved.Count > 0)
             {
-                using (SKShader shader = SKShader.CreateRadialGradient(new SKPoint((float)_drawing.PointsSolved.Last().X, (float)_drawing.PointsSolved.Last().Y),
-                    (float)Point.Radius * 2, new SKColor[] { SKColors.White, Colors.GetColor(Colors.COLOR.MEDIUM).ToSKColor() }, null, SKShaderTileMode.Clamp))
+                using (SKShader shader = SKShader.CreateRadialGradient(new SKPoint(_drawing.PointsSolved.Last().X, _drawing.PointsSolved.Last().Y),
+                    Point.Radius * 2, new SKColor[] { SKColors.White, Colors.GetColor(Colors.COLOR.MEDIUM).ToSKColor() }, null, SKShaderTileMode.Clamp))
                 {
                     _pointPaintSolvedLast.Shader = shader;
                 }
@@ -171,7 +171,7 @@ namespace OneLineDrawingDuel.GUI.Game
             // Draw solved points
             foreach (var point in _drawing.PointsSolved)
             {
-                canvas.DrawCircle(new SKPoint((float)(point.X), (float)(point.Y)),
+                canvas.DrawCircle(new SKPoint(point.X, point.Y),
                     _drawing.PointsSolved.Last() == point ? Point.Radius * 2 : Point.Radius,
                     _drawing.PointsSolved.Last() == point ? _pointPaintSolvedLast : _pointPaintSolved);
             }
@@ -179,7 +179,7 @@ namespace OneLineDrawingDuel.GUI.Game
             // Draw line from current point
             if (_lastTouchPoint != SKPoint.Empty && _drawing.PointsSolved.Count > 0 && _callback.IsPlaying)
             {
-                canvas.DrawLine((float)(_drawing.PointsSolved.Last().X), (float)(_drawing.PointsSolved.Last().Y),
+                canvas.DrawLine(_drawing.PointsSolved.Last().X, _drawing.PointsSolved.Last().Y,
                     _lastTouchPoint.X, _lastTouchPoint.Y, _edgePaintNoMatch);
             }
 
@@ -194,7 +194,7 @@ namespace OneLineDrawingDuel.GUI.Game
                         (byte)(Colors.BLUE_LIGHT.R * 255),
                         (byte)(Colors.BLUE_LIGHT.G * 255),
                         (byte)(Colors.BLUE_LIGHT.B * 255),
-                        (byte)96
+                        96
                     );
                     p.Style = SKPaintStyle.Fill;
                     canvas.DrawRect(0, 0, e.Info.Width, e.Info.Height, p);
@@ -228,13 +228,13 @@ namespace OneLineDrawingDuel.GUI.Game
                                 {
                                     // On a win every solved point except the last is repainted
                                     // with its own gradient centred on that point.
-                                    using (SKShader shader = SKShader.CreateRadialGradient(new SKPoint((float)point.X, (float)point.Y),
-                                        (float)Point.Radius, new SKColor[] { SKColors.White, Colors.GetColor(Colors.COLOR.MEDIUM).ToSKColor() }, null, SKShaderTileMode.Clamp))
+                                    using (SKShader shader = SKShader.CreateRadialGradient(new SKPoint(point.X, point.Y),
+                                        Point.Radius, new SKColor[] { SKColors.White, Colors.GetColor(Colors.COLOR.MEDIUM).ToSKColor() }, null, SKShaderTileMode.Clamp))
                                     {
                                         _pointPaintSolvedAll.Shader = shader;
                                     }
 
-                                    canvas.DrawCircle(new SKPoint((float)point.X, (float)point.Y), (float)Point.Radius, _pointPaintSolvedAll);
+                                    canvas.DrawCircle(new SKPoint(point.X, point.Y), Point.Radius, _pointPaintSolvedAll);
                                 }
                             }
 
@@ -400,7 +400,7 @@ namespace OneLineDrawingDuel.GUI.Game
                 // last point instead.
                 if (_drawing.PointsSolved.Count == 0  && _callback.IsPlaying)
                 {
-                    var p = _drawing.Points.Find((int)(e.Location.X), (int)(e.Location.Y), (int)((double)Point.Radius * 1.5));
+                    var p = _drawing.Points.Find((int)(e.Location.X), (int)(e.Location.Y), (int)(Point.Radius * 1.5));
                     if (p != null)
                     {
                         _touchId = e.Id;
@@ -428,7 +428,7 @@ namespace OneLineDrawingDuel.GUI.Game
                 if (_drawing.PointsSolved.Count > 0  && _callback.IsPlaying)
                 {
                     var p1 = _drawing.PointsSolved.Last();
-                    var p2 = _drawing.Points.Find((int)(e.Location.X), (int)(e.Location.Y), (int)((double)Point.Radius * 1.5));
+                    var p2 = _drawing.Points.Find((int)(e.Location.X), (int)(e.Location.Y), (int)(Point.Radius * 1.5));
                     if (p2 != null)
                     {
                         var edge = _drawing.Edges.Find(p1, p2);

@@ -83,8 +83,8 @@ namespace OneLineDrawingDuel.GUI.Game
                 _fontSize = _paint.TextSize;
                 // The text ends one tenth of its width short of the right edge and is centred
                 // vertically.
-                _textX = ((float)e.Info.Width) - (txtSize.Width * 1.1f);
-                _textY = (((float)e.Info.Height) - (txtSize.Height)) / 2 + txtSize.Height;
+                _textX = e.Info.Width - (txtSize.Width * 1.1f);
+                _textY = (e.Info.Height - txtSize.Height) / 2 + txtSize.Height;
                 _lastSize = e.Info.Rect.Size;
             }
 
